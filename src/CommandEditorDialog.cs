@@ -282,11 +282,20 @@ namespace MapInfo.MiPro.Samples.CommandEditor
         return;
       }
 
+      // GetDiffXml moves the edits into the in-memory backup. A failed update puts these copies
+      // back, so the edits are reported again on the next Update.
+      var bkCommandsBefore = BackUpCommandsData.Select(c =>
+      {
+        var copy = new MapInfoProCommand();
+        DeepCopyMapInfoProCommand(copy, c);
+        return copy;
+      }).ToList();
       var uiMnu = GetDiffXml();
       if (uiMnu != null)
       {
         string mnuFilePath = Path.Combine(_currentProcessAppDataPath, MnuFile);
         string mnuBackupFilePath = Path.Combine(_currentProcessAppDataPath, MnuBackupFile);
+        byte[] mnuBeforeUpdate = null;
         try
         {
           if (File.Exists(mnuFilePath))
@@ -299,6 +308,7 @@ namespace MapInfo.MiPro.Samples.CommandEditor
               File.Copy(mnuFilePath, mnuBackupFilePath, true);
             }
 
+            mnuBeforeUpdate = File.ReadAllBytes(mnuFilePath);
             XmlDocument mnuDoc = new XmlDocument();
             mnuDoc.Load(mnuFilePath);
             XmlNode mnu = null;
@@ -338,12 +348,16 @@ namespace MapInfo.MiPro.Samples.CommandEditor
         }
         catch (Exception)
         {
-          // Any failure during load, merge or save copies the backup back over the menu file,
-          // undoing a partial write.
-          if (File.Exists(mnuBackupFilePath))
+          // Any failure during load, merge or save writes back the menu file as it was before this
+          // update, undoing a partial write and keeping earlier updates.
+          if (mnuBeforeUpdate != null)
           {
-            File.Copy(mnuBackupFilePath, mnuFilePath, true);
+            File.WriteAllBytes(mnuFilePath, mnuBeforeUpdate);
           }
+
+          for (var i = 0; i < bkCommandsBefore.Count; i++)
+            DeepCopyMapInfoProCommand(BackUpCommandsData[i], bkCommandsBefore[i]);
+          System.Windows.MessageBox.Show(Properties.Resources.KeyGestureEditor_Error_Access_Mnu, "CommandEditor");
         }
       }
     }
@@ -439,7 +453,7 @@ namespace MapInfo.MiPro.Samples.CommandEditor
           var menuid = temp.MenuId.ToString(System.Globalization.CultureInfo.InvariantCulture); // Full object name in mnu file
 
           return (name.IndexOf(SearchTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0
-              || keyGesture.IndexOf(SearchTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0
+              || (keyGesture != null && keyGesture.IndexOf(SearchTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0)
               || menuid.IndexOf(SearchTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0);
         }
       }
