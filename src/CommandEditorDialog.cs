@@ -441,16 +441,16 @@ namespace MapInfo.MiPro.Samples.CommandEditor
           return true;
         }
         // Cast it to our command object
-        var temp = item as MapInfoProCommand;
-        if (temp != null)
+        var command = item as MapInfoProCommand;
+        if (command != null)
         {
           // Set a local to the filter for quick access
           // User searchable object properties
-          var name = temp.Name;
-          var keyGesture = temp.KeyGesture;
+          var name = command.Name;
+          var keyGesture = command.KeyGesture;
           // Invariant culture keeps the digits the same whatever the user's locale, so a typed ID
           // always matches.
-          var menuid = temp.MenuId.ToString(System.Globalization.CultureInfo.InvariantCulture); // Full object name in mnu file
+          var menuid = command.MenuId.ToString(System.Globalization.CultureInfo.InvariantCulture); // Full object name in mnu file
 
           return (name.IndexOf(SearchTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0
               || (keyGesture != null && keyGesture.IndexOf(SearchTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0)
