@@ -418,7 +418,7 @@ namespace MapInfo.MiPro.Samples.CommandEditor
     {
       if (ListViewCommand.ItemsSource != null)
       {
-        var itemsView = (CollectionView)CollectionViewSource.GetDefaultView(ListViewCommand.ItemsSource);
+        var itemsView = CollectionViewSource.GetDefaultView(ListViewCommand.ItemsSource);
         if (itemsView != null)
         {
           // The filter is attached to the default view, and the search handler refreshes that same
@@ -457,7 +457,7 @@ namespace MapInfo.MiPro.Samples.CommandEditor
               || menuid.IndexOf(SearchTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0);
         }
       }
-      catch { };
+      catch { }
       // Default, pass the node
       return true;
     }
