@@ -310,7 +310,7 @@ namespace MapInfo.MiPro.Samples.CommandEditor
 
             mnuBeforeUpdate = File.ReadAllBytes(mnuFilePath);
             XmlDocument mnuDoc = new XmlDocument();
-            mnuDoc.Load(mnuFilePath);
+            mnuDoc.Load(new MemoryStream(mnuBeforeUpdate));
             XmlNode mnu = null;
             // If several top-level nodes are named MapInfoPro, the last one wins. If there is
             // none, mnu stays null.
